@@ -1,0 +1,26 @@
+/*
+ * Code-behind that only loads the layout declared in the matching XAML through InitializeComponent
+ * and adds no behaviour of its own.
+ */
+using System.Windows.Controls;
+
+namespace RendaTro.Excel.DbfMate.UI
+{
+    /// <summary>
+    /// Interaction logic for ExportOutputFileView.xaml
+    /// </summary>
+    public partial class ExportOutputFileView : UserControl
+    {
+        #region Constructor(s)
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ExportOutputFileView"/> class.
+        /// </summary>
+        public ExportOutputFileView()
+        {
+            InitializeComponent();
+        } 
+
+        #endregion
+    }
+}
