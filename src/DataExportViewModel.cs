@@ -413,6 +413,53 @@ namespace RendaTro.Excel.DbfMate.UI
                 DataTable = null;
             }
             ApplicationMessage = string.Empty;
+            OnPropertyChanged("TableFields");
+        }
+
+        /// <summary>
+        /// Builds the data table from the source range, header mode, format and code page, unless
+        /// one is already built or the range cannot be used.
+        /// </summary>
+        private void CreateDataTable()
+        {
+            if (DataTable != null || SourceRangeError || SourceRange == null || SelectedExportFormat == null)
+                return;
+
+            DataTable = new ExcelDataTable(SourceRange, HeaderOriginMode, SelectedExportFormat.Id, SelectedCodePageMark);
+            _tableFields = new ObservableCollection<DbaseField>(DataTable.TableHeader.FieldSubrecords);
+            foreach (var field in _tableFields)
+            {
+                field.PropertyChanged += OnTableFieldPropertyChanged;
+            }
+            OnTableFieldStateChanged();
+        }
+
+        /// <summary>
+        /// Lists the workbook's named ranges and takes the current selection as the source range.
+        /// </summary>
+        private void InitRanges()
+        {
+            NamedRanges.Clear();
+            foreach (Name name in _application.ActiveWorkbook.Names)
+            {
+                NamedRanges.Add(name.Name);
+            }
+            var selection = _application.Selection as Range;
+            if (selection != null)
+            {
+                SourceRangeStr = selection.Address;
+            }
+        }
+
+        /// <summary>
+        /// Takes the worksheet's used range as the source range.
+        /// </summary>
+        private void SelectWorksheetRange()
+        {
+            if (Worksheet != null)
+            {
+                SourceRangeStr = Worksheet.UsedRange.Address;
+            }
         }
 
         private void PopulateFieldTypes()

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Microsoft.Office.Interop.Excel;
+using RendaTro.Excel.DbfMate.Common;
 using RendaTro.Excel.DbfMate.Data;
 using Application = Microsoft.Office.Interop.Excel.Application;
 

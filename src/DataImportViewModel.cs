@@ -63,6 +63,30 @@ namespace RendaTro.Excel.DbfMate.UI
         private DataGrid _previewGrid; 
         #endregion
 
+        #region Constructor(s)
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DataImportViewModel"/> class.
+        /// </summary>
+        /// <param name="application">The Excel application to import into.</param>
+        /// <param name="mainWindow">The import window.</param>
+        public DataImportViewModel(Microsoft.Office.Interop.Excel.Application application, DataImportWindow mainWindow)
+        {
+            _application = application;
+            MainWindow = mainWindow;
+            TableProperties = new ObservableCollection<TablePropertyDisplay>();
+            SourceFileError = true;
+            // The import starts at the active cell; without one there is no target.
+            if (_application.ActiveCell != null)
+                _targetAddressStr = _application.ActiveCell.Address;
+            else
+                TargetAddressError = true;
+            ApplySettings();
+            ConfigureCommands();
+        }
+
+        #endregion
+
         #region Public properties
         /// <summary>
         /// Gets primary processing manager.
@@ -196,7 +220,7 @@ namespace RendaTro.Excel.DbfMate.UI
         /// </summary>
         public string TargetAddressStr
         {
-            // Read-only here: _targetAddressStr is never assigned in this code.
+            // Set once by the constructor from the active cell.
             get { return _targetAddressStr; }
         }
         /// <summary>
@@ -210,6 +234,38 @@ namespace RendaTro.Excel.DbfMate.UI
             // both messages.
             ApplicationMessage = msg;
             ApplicationMessageExtended = extended;
+        }
+
+        /// <summary>
+        /// Opens the newly chosen source file: clears the preview, fields and messages, loads the
+        /// table header and shows its properties, or marks the source file as in error.
+        /// </summary>
+        private void OnSourceFilenameSet()
+        {
+            ClearDataPreview();
+            ClearTableFields();
+            TableProperties.Clear();
+            SetApplicationMessage();
+            if (ProcessManager != null)
+                ProcessManager.Dispose();
+            ProcessManager = new ImportManager(_application);
+            try
+            {
+                ProcessManager.OpenFile(_sourceFilename);
+                SourceFilenameCompact = Path.GetFileName(_sourceFilename);
+                SelectedCodePageMark = CodePageMarks.FirstOrDefault(c => c.Id == ProcessManager.TableHeader.CodePage.Id);
+                PopulateTableProperties();
+                SourceFileError = false;
+            }
+            catch (Exception ex)
+            {
+                SourceFileError = true;
+                SetApplicationMessage("Cannot read the source file", ex.Message);
+            }
+            OnPropertyChanged("SourceFilename");
+            OnPropertyChanged("SourceFilenameCompact");
+            OnPropertyChanged("TableFields");
+            OnPropertyChanged("TargetRangeDimensionStr");
         }
 
         /// <summary>

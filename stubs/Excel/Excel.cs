@@ -40,7 +40,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Adds a name; refersTo is an address such as "=Sheet1!$A$1:$C$3".</summary>
         public Name Add(string name, string refersTo)
         {
-            var item = new Name { Name = name, RefersTo = refersTo };
+            var item = new WorkbookName { Name = name, RefersTo = refersTo };
             _items.Add(item);
             return item;
         }
@@ -56,7 +56,13 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Name
+    public interface Name
+    {
+        string Name { get; }
+        string RefersTo { get; }
+    }
+
+    internal class WorkbookName : Name
     {
         public string Name { get; set; }
         public string RefersTo { get; set; }
