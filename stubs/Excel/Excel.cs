@@ -133,7 +133,6 @@ namespace Microsoft.Office.Interop.Excel
         public int Row { get; private set; }
         public int Column { get; private set; }
         public int Count { get { return _count ?? _rows * _columns; } }
-        public Worksheet Worksheet { get { return _sheet; } }
         public Range Rows { get { return new Range(_sheet, Row, Column, _rows, _columns, _rows); } }
         public Range Columns { get { return new Range(_sheet, Row, Column, _rows, _columns, _columns); } }
         public Range Cells { get { return this; } }
