@@ -187,13 +187,15 @@ namespace RendaTro.Excel.DbfMate.Data
             TableHeader.LastUpdate = DateTime.Today;
             TableHeader.Write(table);
             var writer = new BinaryWriter(table);
+            var columns = fields.Select(f => TableHeader.FieldSubrecords.IndexOf(f) + 1).ToList();
 
             for (var row = 0; row < RowCount; row++)
             {
                 writer.Write((byte)' ');
-                foreach (var field in fields)
+                for (var index = 0; index < fields.Count; index++)
                 {
-                    var value = _values[_firstDataRow + row, TableHeader.FieldSubrecords.IndexOf(field) + 1];
+                    var field = fields[index];
+                    var value = _values[_firstDataRow + row, columns[index]];
                     var bytes = new byte[field.FieldLength];
                     var date = ToDate(value);
                     var number = ToDouble(value);
