@@ -195,6 +195,8 @@ namespace RendaTro.Excel.DbfMate.Tests
             var header = DataCommon.GetFileTableHeader(path);
             var bytes = File.ReadAllBytes(path);
             bytes[header.HeaderSize] = (byte)'*';
+            for (var field = 0; field < header.FieldSubrecords.Count; field++)
+                Array.Clear(bytes, 32 + 32 * field + 12, 4);
             File.WriteAllBytes(path, bytes);
 
             using (var manager = new ImportManager(_application))

@@ -95,16 +95,22 @@ namespace RendaTro.Excel.DbfMate.Data
 
             var encoding = header.CodePage.Encoding;
             byte first;
+            var displacement = 1;
             while ((first = reader.ReadByte()) != 0x0D)
             {
                 if (stream.Position + 31 > header.HeaderSize)
                     throw new InvalidDataException("Field descriptors overrun the header.");
-                header.FieldSubrecords.Add(DbaseField.Read(first, reader, encoding));
+                // Fields lie in order from offset 1: dBase III keeps a memory address, often 0, in bytes 12-15.
+                var field = DbaseField.Read(first, reader, encoding);
+                field.Displacement = displacement;
+                displacement += field.FieldLength;
+                header.FieldSubrecords.Add(field);
             }
 
             if (header.HasBacklink)
             {
-                header.DataBaseContainerPath = encoding.GetString(reader.ReadBytes(BacklinkSize)).TrimEnd('\0');
+                var backlinkSize = Math.Max(0, Math.Min(BacklinkSize, header.HeaderSize - (int)stream.Position));
+                header.DataBaseContainerPath = encoding.GetString(reader.ReadBytes(backlinkSize)).TrimEnd('\0');
             }
             return header;
         }
