@@ -117,7 +117,6 @@ namespace RendaTro.Excel.DbfMate.Data
             var field = new DbaseField
                             {
                                 FieldLongName = encoding.GetString(descriptor, 0, nameLength < 0 ? 11 : nameLength),
-                                Displacement = BitConverter.ToInt32(descriptor, 12),
                                 FieldFlags = descriptor[18]
                             };
             field._fieldType = (DataCommon.FieldType)descriptor[11];

@@ -95,17 +95,14 @@ namespace RendaTro.Excel.DbfMate.Data
 
             var encoding = header.CodePage.Encoding;
             byte first;
-            var displacement = 1;
             while ((first = reader.ReadByte()) != 0x0D)
             {
                 if (stream.Position + 31 > header.HeaderSize)
                     throw new InvalidDataException("Field descriptors overrun the header.");
-                // Fields lie in order from offset 1: dBase III keeps a memory address, often 0, in bytes 12-15.
-                var field = DbaseField.Read(first, reader, encoding);
-                field.Displacement = displacement;
-                displacement += field.FieldLength;
-                header.FieldSubrecords.Add(field);
+                header.FieldSubrecords.Add(DbaseField.Read(first, reader, encoding));
             }
+            // dBase III keeps a memory address, often 0, in descriptor bytes 12-15, so the layout is worked out.
+            LayOut(header.FieldSubrecords);
 
             if (header.HasBacklink)
             {
@@ -122,13 +119,7 @@ namespace RendaTro.Excel.DbfMate.Data
         public void Write(Stream stream)
         {
             var fields = FieldSubrecords.Where(f => !f.IsSkipped).ToList();
-            var displacement = 1;
-            foreach (var field in fields)
-            {
-                field.Displacement = displacement;
-                displacement += field.FieldLength;
-            }
-            RecordSize = displacement;
+            RecordSize = LayOut(fields);
             HeaderSize = 32 + 32 * fields.Count + 1 + (HasBacklink ? BacklinkSize : 0);
 
             var writer = new BinaryWriter(stream);
@@ -158,6 +149,20 @@ namespace RendaTro.Excel.DbfMate.Data
                 writer.Write(backlink);
             }
             writer.Flush();
+        }
+
+        /// <summary>
+        /// Lays the fields out in order from offset 1 (after the deleted flag); gives the record size.
+        /// </summary>
+        private static int LayOut(IEnumerable<DbaseField> fields)
+        {
+            var displacement = 1;
+            foreach (var field in fields)
+            {
+                field.Displacement = displacement;
+                displacement += field.FieldLength;
+            }
+            return displacement;
         }
 
         public void Dispose()
