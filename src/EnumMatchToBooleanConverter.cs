@@ -52,9 +52,8 @@ namespace RendaTro.Excel.DbfMate.UI
         /// </returns>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // ConvertBack expects a bool value. For true, Enum.Parse runs case-sensitively, so the
-            // parameter must match the member name exactly, e.g. "Red" rather than "red", or it
-            // throws.
+            // ConvertBack expects a bool value. For true, Enum.Parse ignores case as Convert does,
+            // so the parameter "red" gives the member Red.
             if (value == null || parameter == null)
                 return null;
 
@@ -69,7 +68,7 @@ namespace RendaTro.Excel.DbfMate.UI
                 return null;
 
             // using it ~ is true
-            return Enum.Parse(targetType, targetValue);
+            return Enum.Parse(targetType, targetValue, true);
         }
     }
 }
