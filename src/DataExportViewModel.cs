@@ -65,10 +65,9 @@ namespace RendaTro.Excel.DbfMate.UI
             switch (HeaderOriginMode)
             {
                 case DataCommon.HeaderOriginMode.FirstRow:
-                    // A range that starts on sheet row 1 needs at least two rows here, while one
-                    // starting lower passes with a single row. For example, A1:C1 is an error but
-                    // A5:C5 is not.
-                    SourceRangeError = SourceRange.Rows.Count < (SourceRange.Row == 1 ? 2 : 1);
+                    // The first row holds the field names, so at least one data row must follow
+                    // it wherever the range starts: A1:C1 and A5:C5 are both errors.
+                    SourceRangeError = SourceRange.Rows.Count < 2;
                     break;
 
                 case DataCommon.HeaderOriginMode.ColumnName:
