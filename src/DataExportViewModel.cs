@@ -748,18 +748,17 @@ namespace RendaTro.Excel.DbfMate.UI
 
         private void BrowseFilesExecuted()
         {
-            // Only the bare file name survives, and GetFullPath resolves it against the current
-            // directory. So "C:\data\sales.dbf" with current directory "D:\work" becomes
-            // "D:\work\sales.dbf", even if the dialog is cancelled.
+            // The dialog offers the bare file name and starts in the output file's folder (the
+            // current directory without one). OutputFileName changes only when the user saves.
             var fileName = string.IsNullOrEmpty(OutputFileName) ?
                             "untitled" : Path.ChangeExtension(Path.GetFileNameWithoutExtension(OutputFileName), SelectedExportFormat.DefaultExtension);
-            OutputFileName = Path.GetFullPath(fileName);
+            var fullName = Path.GetFullPath(string.IsNullOrEmpty(OutputFileName) ? fileName : OutputFileName);
             var saveFile = new SaveFileDialog
                                 {
                                     FileName = fileName,
                                     DefaultExt = SelectedExportFormat.DefaultExtension,
                                     Filter = SelectedExportFormat.Filter,
-                                    InitialDirectory = Path.GetDirectoryName(OutputFileName),
+                                    InitialDirectory = Path.GetDirectoryName(fullName),
                                     RestoreDirectory = false,
                                     OverwritePrompt = false
                                 };
