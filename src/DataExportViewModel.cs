@@ -837,51 +837,53 @@ namespace RendaTro.Excel.DbfMate.UI
             if (_application == null)
                 return;
 
-            var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-            // Without a settings file, the defaults from ApplySettings stay in effect.
-            if (!store.FileExists("RendaTro.Excel.DbfMate.AppSettingsExport.dat")) return;
-
-            try
+            using (var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null))
             {
-                using (IsolatedStorageFileStream isfStream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsExport.dat", FileMode.Open, store))
-                using (StreamReader reader = new StreamReader(isfStream))
-                {
-                    var @string = reader.ReadToEnd();
-                    var appSettings = SerializationManager.DeserializeInstance<AppSettingsExport>(@string);
+                // Without a settings file, the defaults from ApplySettings stay in effect.
+                if (!store.FileExists("RendaTro.Excel.DbfMate.AppSettingsExport.dat")) return;
 
-                    if (appSettings.SelectedExportFormat != null)
+                try
+                {
+                    using (IsolatedStorageFileStream isfStream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsExport.dat", FileMode.Open, store))
+                    using (StreamReader reader = new StreamReader(isfStream))
                     {
-                        SelectedExportFormat = ExportFormats.FirstOrDefault(f => f.Id == appSettings.SelectedExportFormat.Id);
-                    }
-                    if (appSettings.SelectedCodePageMark != null)
-                    {
-                        SelectedCodePageMark = CodePageMarks.FirstOrDefault(c => c.Id == appSettings.SelectedCodePageMark.Id);
-                    }
-                    if (appSettings.RecentFiles != null)
-                    {
-                        // The recent list is replayed in reverse because AdjustRecentFiles inserts
-                        // at index 0. Saved [a, b, c] is replayed as c, b, a and ends as [a, b, c]
-                        // again.
-                        foreach (var file in appSettings.RecentFiles.ToArray().Reverse())
+                        var @string = reader.ReadToEnd();
+                        var appSettings = SerializationManager.DeserializeInstance<AppSettingsExport>(@string);
+
+                        if (appSettings.SelectedExportFormat != null)
                         {
-                            OutputFileName = file;
-                            AdjustRecentFiles();
+                            SelectedExportFormat = ExportFormats.FirstOrDefault(f => f.Id == appSettings.SelectedExportFormat.Id);
+                        }
+                        if (appSettings.SelectedCodePageMark != null)
+                        {
+                            SelectedCodePageMark = CodePageMarks.FirstOrDefault(c => c.Id == appSettings.SelectedCodePageMark.Id);
+                        }
+                        if (appSettings.RecentFiles != null)
+                        {
+                            // The recent list is replayed in reverse because AdjustRecentFiles inserts
+                            // at index 0. Saved [a, b, c] is replayed as c, b, a and ends as [a, b, c]
+                            // again.
+                            foreach (var file in appSettings.RecentFiles.ToArray().Reverse())
+                            {
+                                OutputFileName = file;
+                                AdjustRecentFiles();
+                            }
+                        }
+                        // The replay loop leaves OutputFileName at the first recent entry, so the
+                        // saved name is restored afterwards.
+                        OutputFileName = appSettings.OutputFileName;
+                        OpenOutputFile = appSettings.OpenOutputFile;
+
+                        if (appSettings.MainWindowPosition != null)
+                        {
+                            appSettings.MainWindowPosition.ApplyToWindow(MainWindow);
                         }
                     }
-                    // The replay loop leaves OutputFileName at the first recent entry, so the
-                    // saved name is restored afterwards.
-                    OutputFileName = appSettings.OutputFileName;
-                    OpenOutputFile = appSettings.OpenOutputFile;
-
-                    if (appSettings.MainWindowPosition != null)
-                    {
-                        appSettings.MainWindowPosition.ApplyToWindow(MainWindow);
-                    }
                 }
-            }
-            catch (Exception)
-            {
-                //do nothing
+                catch (Exception)
+                {
+                    //do nothing
+                }
             }
         }
 
@@ -892,19 +894,21 @@ namespace RendaTro.Excel.DbfMate.UI
 
             try
             {
-                var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-                if (store.FileExists("RendaTro.Excel.DbfMate.AppSettingsExport.dat"))
+                using (var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null))
                 {
-                    // CreateNew throws if the file exists, so the old file is deleted first. Any
-                    // error is swallowed and the settings are not saved.
-                    store.DeleteFile("RendaTro.Excel.DbfMate.AppSettingsExport.dat");
-                }
-                var appSettings = new AppSettingsExport(this);
-                var value = SerializationManager.SerializeInstance(appSettings);
-                using(var iso = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsExport.dat", FileMode.CreateNew, store))
-                using (var writer = new StreamWriter(iso))
-                {
-                    writer.Write(value);
+                    if (store.FileExists("RendaTro.Excel.DbfMate.AppSettingsExport.dat"))
+                    {
+                        // CreateNew throws if the file exists, so the old file is deleted first. Any
+                        // error is swallowed and the settings are not saved.
+                        store.DeleteFile("RendaTro.Excel.DbfMate.AppSettingsExport.dat");
+                    }
+                    var appSettings = new AppSettingsExport(this);
+                    var value = SerializationManager.SerializeInstance(appSettings);
+                    using(var iso = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsExport.dat", FileMode.CreateNew, store))
+                    using (var writer = new StreamWriter(iso))
+                    {
+                        writer.Write(value);
+                    }
                 }
             }
             catch (Exception ex)

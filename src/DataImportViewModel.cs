@@ -437,36 +437,37 @@ namespace RendaTro.Excel.DbfMate.UI
 
             // The store is scoped to the current user and this assembly, so each user keeps
             // separate settings.
-            var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-
-            // exit if no saved settings
-            if (!store.FileExists("RendaTro.Excel.DbfMate.AppSettingsImport.dat"))
-                return;
-
-            // Any failure while reading or deserializing is swallowed, and the window keeps its
-            // current placement.
-            try
+            using (var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null))
             {
-                using (var stream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsImport.dat", FileMode.Open, store))
+                // exit if no saved settings
+                if (!store.FileExists("RendaTro.Excel.DbfMate.AppSettingsImport.dat"))
+                    return;
+
+                // Any failure while reading or deserializing is swallowed, and the window keeps its
+                // current placement.
+                try
                 {
-                    using (var reader = new StreamReader(stream))
+                    using (var stream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsImport.dat", FileMode.Open, store))
                     {
-                        var serializedSettings = reader.ReadToEnd();
-
-                        var appSettings = SerializationManager.DeserializeInstance<AppSettingsImport>(serializedSettings);
-
-                        // Only the saved window position is applied here; the other fields of
-                        // AppSettingsImport are not read.
-                        if (appSettings.MainWindowPosition != null)
+                        using (var reader = new StreamReader(stream))
                         {
-                            appSettings.MainWindowPosition.ApplyToWindow(MainWindow);
+                            var serializedSettings = reader.ReadToEnd();
+
+                            var appSettings = SerializationManager.DeserializeInstance<AppSettingsImport>(serializedSettings);
+
+                            // Only the saved window position is applied here; the other fields of
+                            // AppSettingsImport are not read.
+                            if (appSettings.MainWindowPosition != null)
+                            {
+                                appSettings.MainWindowPosition.ApplyToWindow(MainWindow);
+                            }
                         }
                     }
-                }
 
-            }
-            catch (Exception)
-            {
+                }
+                catch (Exception)
+                {
+                }
             }
         }
         /// <summary>
@@ -478,23 +479,24 @@ namespace RendaTro.Excel.DbfMate.UI
             if (_application == null)
                 return;
 
-            var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-
-            // The old file is deleted first because FileMode.CreateNew below throws if the file
-            // already exists.
-            if (store.FileExists("RendaTro.Excel.DbfMate.AppSettingsImport.dat"))
-                store.DeleteFile("RendaTro.Excel.DbfMate.AppSettingsImport.dat");
-
-            // The settings object is built from this view model's current state.
-            var settings = new AppSettingsImport(this);
-
-            var serializedSettings = SerializationManager.SerializeInstance(settings);
-
-            using (var stream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsImport.dat", FileMode.CreateNew, store))
+            using (var store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null))
             {
-                using (var writer = new StreamWriter(stream))
+                // The old file is deleted first because FileMode.CreateNew below throws if the file
+                // already exists.
+                if (store.FileExists("RendaTro.Excel.DbfMate.AppSettingsImport.dat"))
+                    store.DeleteFile("RendaTro.Excel.DbfMate.AppSettingsImport.dat");
+
+                // The settings object is built from this view model's current state.
+                var settings = new AppSettingsImport(this);
+
+                var serializedSettings = SerializationManager.SerializeInstance(settings);
+
+                using (var stream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsImport.dat", FileMode.CreateNew, store))
                 {
-                    writer.Write(serializedSettings);
+                    using (var writer = new StreamWriter(stream))
+                    {
+                        writer.Write(serializedSettings);
+                    }
                 }
             }
         }
