@@ -32,7 +32,7 @@ namespace RendaTro.Excel.DbfMate.UI
             {
                 // Making the Excel window the owner keeps this window above Excel and minimizes it
                 // along with Excel.
-                var interop = new System.Windows.Interop.WindowInteropHelper(window) { Owner = (IntPtr)application.Hwnd };
+                new System.Windows.Interop.WindowInteropHelper(window).Owner = (IntPtr)application.Hwnd;
             }
             AdjustWindowTitle();
         }

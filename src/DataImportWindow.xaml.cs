@@ -29,7 +29,7 @@ namespace RendaTro.Excel.DbfMate.UI
             var window = GetWindow(this);
             if (window != null)
             {
-                var interop = new System.Windows.Interop.WindowInteropHelper(window) { Owner = (IntPtr)application.Hwnd };
+                new System.Windows.Interop.WindowInteropHelper(window).Owner = (IntPtr)application.Hwnd;
             }
             AdjustWindowTitle();
         }
