@@ -847,8 +847,8 @@ namespace RendaTro.Excel.DbfMate.UI
                     using (IsolatedStorageFileStream isfStream = new IsolatedStorageFileStream("RendaTro.Excel.DbfMate.AppSettingsExport.dat", FileMode.Open, store))
                     using (StreamReader reader = new StreamReader(isfStream))
                     {
-                        var @string = reader.ReadToEnd();
-                        var appSettings = SerializationManager.DeserializeInstance<AppSettingsExport>(@string);
+                        var serializedSettings = reader.ReadToEnd();
+                        var appSettings = SerializationManager.DeserializeInstance<AppSettingsExport>(serializedSettings);
 
                         if (appSettings.SelectedExportFormat != null)
                         {
