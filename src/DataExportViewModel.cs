@@ -609,19 +609,19 @@ namespace RendaTro.Excel.DbfMate.UI
                     StringBuilder sb = new StringBuilder();
                     if (!fileHeader.IsFreeTable)
                     {
-                        sb.AppendFormat("   - belongs to a database\n");
+                        sb.Append("   - belongs to a database\n");
                     }
                     if ((fileHeader.TableFlags & DbaseTableHeader.DBaseTableFlags.Memo) !=0)
                     {
-                        sb.AppendFormat("   - has Memo fields\n");
+                        sb.Append("   - has Memo fields\n");
                     }
                     if ((fileHeader.TableFlags & DbaseTableHeader.DBaseTableFlags.Structural_CDX) !=0)
                     {
-                        sb.AppendFormat("   - has CDX index\n");
+                        sb.Append("   - has CDX index\n");
                     }
                     if ((fileHeader.TableFlags & DbaseTableHeader.DBaseTableFlags.DBC) !=0)
                     {
-                        sb.AppendFormat("   - is a database container\n");
+                        sb.Append("   - is a database container\n");
                     }
                     var featuresDetected = sb.ToString();
                     
@@ -651,9 +651,7 @@ namespace RendaTro.Excel.DbfMate.UI
             {
                 // Confirm file deletion
                 var result = MessageBox.Show(MainWindow,
-                                      string.Format(
-                                          "This DBF file already exists.\nDo you want to overwrite it?"
-                                          ),
+                                      "This DBF file already exists.\nDo you want to overwrite it?",
                                       "File already exists",
                                       MessageBoxButton.YesNo,
                                       MessageBoxImage.Warning);
@@ -911,9 +909,8 @@ namespace RendaTro.Excel.DbfMate.UI
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
             }
         }
     }
