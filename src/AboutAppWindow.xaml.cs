@@ -49,7 +49,7 @@ namespace RendaTro.Excel.DbfMate.UI
         /// <summary>
         /// Populates the displayed properties, then does the same thing as "ShowDialog" method inherited from Window class.
         /// </summary>
-        public void ShowDialog1()
+        public void PopulateAndShowDialog()
         {
             // Must run before ShowDialog so the bindings find the populated collection when the
             // window first renders.
@@ -60,7 +60,7 @@ namespace RendaTro.Excel.DbfMate.UI
 
         #region Private Methods
         /// <summary>
-        /// Called from ShowDialog1 rather than from a window event. Each call replaces the
+        /// Called from PopulateAndShowDialog rather than from a window event. Each call replaces the
         /// collection with a new one.
         /// </summary>
         private void OnDlgInitialized()

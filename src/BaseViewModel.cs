@@ -46,8 +46,8 @@ namespace RendaTro.Excel.DbfMate.UI
         {
             var aboutAppWindow = new AboutAppWindow();
 
-            aboutAppWindow.ShowDialog1();
-            // The about window is disposed immediately after ShowDialog1 returns, so each
+            aboutAppWindow.PopulateAndShowDialog();
+            // The about window is disposed immediately after PopulateAndShowDialog returns, so each
             // execution builds a fresh window.
             aboutAppWindow.Dispose();
         }
